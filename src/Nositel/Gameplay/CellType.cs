@@ -1,0 +1,10 @@
+namespace Nositel.Gameplay
+{
+    public enum CellType
+    {
+        Healthy,
+        Infected,
+        Mutated,
+        Dead
+    }
+}

@@ -1,0 +1,8 @@
+namespace Nositel.Gameplay
+{
+    public enum DeathCause
+    {
+        Natural,
+        Antibodies
+    }
+}

@@ -1,0 +1,10 @@
+namespace Nositel.Gameplay
+{
+    public enum VfxId
+    {
+        Infect,
+        Death,
+        Reproduce,
+        AntibodiesKill
+    }
+}

@@ -1,0 +1,8 @@
+namespace Nositel.Upgrades
+{
+    public enum UpgradeApplyMode
+    {
+        Add,
+        Multiply
+    }
+}

@@ -1,0 +1,12 @@
+namespace Nositel.Upgrades
+{
+    public enum UpgradeId
+    {
+        CarrierControl,
+        InfectionLifetime,
+        MutationChance,
+        AntibodiesWeakness,
+        BiomassGain,
+        StartBiomass
+    }
+}

@@ -1,0 +1,11 @@
+namespace Nositel.Upgrades
+{
+    /// <summary>
+    /// How UpgradeShop.GetPrice raises a price with the owned tier.
+    /// </summary>
+    public enum UpgradePriceMode
+    {
+        Linear,
+        DoubleEachTier
+    }
+}
