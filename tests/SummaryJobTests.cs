@@ -98,6 +98,31 @@ namespace Nositel.Tests
         }
 
         [Fact]
+        public void StartBiomassBoughtOnTheSummaryIsTheNextRunsBiomass()
+        {
+            int bonus = 0;
+            Config.cellCount = 10;
+            for (int round = 0; round < 12 && bonus == 0; round++)
+            {
+                StartFullRun();
+                EndRun();
+                Game.SetBiomass(1000);
+                for (int card = 1; card <= 3 && bonus == 0; card++)
+                    if (Line($"Card{card}Title") == "Card" + card + "Title: Head start")
+                    {
+                        Do($"click Buy{card}");
+                        bonus = Runtime.startBiomassBonus;
+                    }
+                Do("click Restart", "wait 0.02");
+            }
+            Assert.Equal(50, bonus);
+
+            StartRun();
+            Assert.Equal(bonus, Game.Biomass);
+            Assert.StartsWith($"Biomass: {bonus}", Line("Biomass"));
+        }
+
+        [Fact]
         public void QuitEndsTheProgram()
         {
             Do("click Quit");

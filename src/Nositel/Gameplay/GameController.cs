@@ -118,6 +118,7 @@ namespace Nositel.Gameplay
             Infections = 0;
             Mutations = 0;
             GameTime = 0f;
+            SetBiomass(Biomass + (_runtime != null ? _runtime.startBiomassBonus : 0));
 
             if (_spawnCo != null)
             {
