@@ -113,15 +113,16 @@ namespace Nositel.Tests
         [Fact]
         public void AntibodyWavesComeEveryIntervalAndKillOnlyInfectedOrMutatedCells()
         {
-            Config.cellCount = 3;
+            Config.cellCount = 10;
             Config.antibodiesKillRatePerSecond = 50f;
             Config.deadFractionToWin = 1f;
             StartFullRun(carrier: false);
+            Do("wait 4.8");
+            Assert.Equal("Antibodies: SAFE", Line("Antibodies"));
             Cell infected = Cells[0];
             infected.Infect(30f, mutated: false, infectedByCarrier: false);
-            Assert.Equal("Antibodies: SAFE", Line("Antibodies"));
 
-            Do("wait 5");
+            Do("wait 0.3");
             Assert.Equal("Antibodies: ANTIBODIES", Line("Antibodies"));
             Assert.Equal(CellType.Dead, infected.Type);
             Assert.Equal(DeathCause.Antibodies, infected.LastDeathCause);

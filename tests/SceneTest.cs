@@ -67,9 +67,11 @@ namespace Nositel.Tests
             Assert.False(Game.IsRunning);
         }
 
-        /// <summary>Puts a on b and runs one frame, so their triggers meet.</summary>
+        /// <summary>Takes a away for a frame, then puts it on b for one, so their triggers enter.</summary>
         protected static void Touch(Component a, Component b)
         {
+            a.transform.position = new Vector3(-9f, 5f, 0f);
+            EngineHost.Frame();
             a.transform.position = b.transform.position;
             EngineHost.Frame();
         }
