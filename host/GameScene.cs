@@ -74,7 +74,7 @@ namespace Nositel.Host
             Set(animator, "_game", game);
             Set(animator, "_config", a.Config);
             Set(animator, "_skin", a.Skin);
-            Set(animator, "_biomassText", points.transform.Find<TMP_Text>());
+            Set(animator, "_biomassText", points.GetComponentInChildren<TMP_Text>(true));
             Set(animator, "_biomassRoot", (RectTransform)points.transform);
             Set(animator, "_antibodiesIcon", Object(hud.transform, "AntibodiesIcon").AddComponent<Image>());
             Set(animator, "_antibodiesLabel", Text(hud.transform, "Antibodies"));
@@ -162,7 +162,5 @@ namespace Nositel.Host
             Set(item, "_value", Text(item.transform, name));
             return item;
         }
-
-        private static T Find<T>(this Transform t) => t.GetComponentInChildren<T>(true);
     }
 }
