@@ -91,13 +91,15 @@ namespace Nositel.Host
         public void Click(string name)
         {
             Button button = UnityEngine.Object.FindObjectsByType<Button>(FindObjectsSortMode.None).FirstOrDefault(b => b.name == name);
-            if (button == null || !button.interactable || Above<CanvasGroup>(button.transform).Any(g => !g.interactable || !g.blocksRaycasts))
+            if (button == null || !Clickable(button))
             {
                 _out.WriteLine($"{name} can't be clicked now.");
                 return;
             }
             button.onClick.Invoke();
         }
+
+        private static bool Clickable(Button b) => b.interactable && !Above<CanvasGroup>(b.transform).Any(g => !g.interactable || !g.blocksRaycasts);
 
         private static IEnumerable<T> Above<T>(Transform t)
         {
@@ -122,7 +124,7 @@ namespace Nositel.Host
                 if (_filledImages.Contains(image)) s.AppendLine($"{image.name}: fill {image.fillAmount:0.00}");
                 else if (image.color.a > 0f && image.color.a < 1f) s.AppendLine($"{image.name}: alpha {image.color.a:0.00}");
             }
-            var buttons = UnityEngine.Object.FindObjectsByType<Button>(FindObjectsSortMode.None).Where(b => b.interactable && !Above<CanvasGroup>(b.transform).Any(g => !g.interactable || !g.blocksRaycasts));
+            var buttons = UnityEngine.Object.FindObjectsByType<Button>(FindObjectsSortMode.None).Where(Clickable);
             s.AppendLine("Buttons: " + string.Join(" ", buttons.Select(b => b.name)));
             Map(s);
             var music = UnityEngine.Object.FindObjectsByType<AudioSource>(FindObjectsSortMode.None).Where(a => a.isPlaying);

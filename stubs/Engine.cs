@@ -95,7 +95,7 @@ namespace UnityEngine
             if (_deferred == 0) Enable(behaviour);
         }
 
-        internal static void ActivationChanged(GameObject root, bool active)
+        internal static void ActivationChanged(GameObject root)
         {
             if (_deferred == 0) Refresh(root);
         }

@@ -87,7 +87,7 @@ namespace UnityEngine
             if (_activeSelf == value) return;
             bool wasActive = activeInHierarchy;
             _activeSelf = value;
-            if (wasActive != activeInHierarchy) EngineHost.ActivationChanged(this, activeInHierarchy);
+            if (wasActive != activeInHierarchy) EngineHost.ActivationChanged(this);
         }
 
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
@@ -175,7 +175,7 @@ namespace UnityEngine
             this.parent = parent;
             parent?.children.Add(this);
             if (worldPositionStays) position = world;
-            if (wasActive != gameObject.activeInHierarchy) EngineHost.ActivationChanged(gameObject, !wasActive);
+            if (wasActive != gameObject.activeInHierarchy) EngineHost.ActivationChanged(gameObject);
         }
     }
 
