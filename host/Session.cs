@@ -90,7 +90,7 @@ namespace Nositel.Host
         /// <summary>Clicks the named button only where it is active, interactable and no canvas group above blocks it.</summary>
         public void Click(string name)
         {
-            Button button = UnityEngine.Object.FindObjectsByType<Button>(FindObjectsSortMode.None).FirstOrDefault(b => b.name == name);
+            Button button = All<Button>().FirstOrDefault(b => b.name == name);
             if (button == null || !Clickable(button))
             {
                 _out.WriteLine($"{name} can't be clicked now.");
@@ -98,6 +98,8 @@ namespace Nositel.Host
             }
             button.onClick.Invoke();
         }
+
+        private static T[] All<T>() where T : Component => UnityEngine.Object.FindObjectsByType<T>(FindObjectsSortMode.None);
 
         private static bool Clickable(Button b) => b.interactable && !Above<CanvasGroup>(b.transform).Any(g => !g.interactable || !g.blocksRaycasts);
 
@@ -113,21 +115,21 @@ namespace Nositel.Host
         public string Screen()
         {
             var s = new StringBuilder();
-            foreach (TMP_Text text in UnityEngine.Object.FindObjectsByType<TMP_Text>(FindObjectsSortMode.None).Where(Visible))
+            foreach (TMP_Text text in All<TMP_Text>().Where(Visible))
             {
                 float scale = 1f;
                 for (Transform t = text.transform; t != null; t = t.parent) scale *= t.localScale.x;
                 s.AppendLine($"{text.name}: {text.text.Replace("\n", " / ")}" + (Math.Abs(scale - 1f) > 0.005f ? $"  (x{scale:0.00})" : ""));
             }
-            foreach (Image image in UnityEngine.Object.FindObjectsByType<Image>(FindObjectsSortMode.None).Where(Visible))
+            foreach (Image image in All<Image>().Where(Visible))
             {
                 if (_filledImages.Contains(image)) s.AppendLine($"{image.name}: fill {image.fillAmount:0.00}");
                 else if (image.color.a > 0f && image.color.a < 1f) s.AppendLine($"{image.name}: alpha {image.color.a:0.00}");
             }
-            var buttons = UnityEngine.Object.FindObjectsByType<Button>(FindObjectsSortMode.None).Where(Clickable);
+            var buttons = All<Button>().Where(Clickable);
             s.AppendLine("Buttons: " + string.Join(" ", buttons.Select(b => b.name)));
             Map(s);
-            var music = UnityEngine.Object.FindObjectsByType<AudioSource>(FindObjectsSortMode.None).Where(a => a.isPlaying);
+            var music = All<AudioSource>().Where(a => a.isPlaying);
             s.AppendLine("Music: " + string.Join(", ", music.Select(a => $"{a.clip.name} {a.volume:0.00}")));
             s.AppendLine("Sounds: " + Counts(EngineHost.Sounds));
             s.AppendLine("Effects: " + Counts(EngineHost.Effects));
@@ -147,7 +149,7 @@ namespace Nositel.Host
             Camera camera = Camera.main;
             if (camera == null) return;
             var rows = Enumerable.Range(0, MapRows).Select(_ => Enumerable.Repeat('.', MapColumns).ToArray()).ToArray();
-            var sprites = UnityEngine.Object.FindObjectsByType<SpriteRenderer>(FindObjectsSortMode.None)
+            var sprites = All<SpriteRenderer>()
                 .Where(r => r.sprite != null && r.color.a > 0f).OrderBy(r => r.sortingOrder);
             float halfHeight = camera.orthographicSize, halfWidth = halfHeight * camera.aspect;
             foreach (SpriteRenderer r in sprites)
