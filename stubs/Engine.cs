@@ -34,10 +34,11 @@ namespace UnityEngine
 
         public static void RegisterScene(int buildIndex, Action build) => Scenes[buildIndex] = build;
 
-        /// <summary>Drops every object, coroutine and scene, and sets time back to zero.</summary>
+        /// <summary>Drops every object, coroutine and scene, and sets time and instance ids back to zero.</summary>
         public static void Reset()
         {
             Objects.Clear();
+            Object.nextId = 0;
             Coroutines.Clear();
             PendingDestroys.Clear();
             Scenes.Clear();
@@ -228,7 +229,7 @@ namespace UnityEngine
         private static void PhysicsStep()
         {
             var colliders = new List<Collider2D>();
-            foreach (GameObject go in Objects.ToArray())
+            foreach (GameObject go in Objects)
             {
                 if (go.destroyed || !go.activeInHierarchy) continue;
                 foreach (Component c in go.components)

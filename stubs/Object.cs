@@ -8,8 +8,8 @@ namespace UnityEngine
 {
     public class Object
     {
-        private static int _nextId;
-        private readonly int _id = ++_nextId;
+        internal static int nextId;
+        private readonly int _id = ++nextId;
         private string _name;
         internal bool destroyed;
 

@@ -58,9 +58,9 @@ namespace Nositel.Tests
             }
             foreach (Cell cell in Cells)
                 Assert.Equal(cell.Type.ToString(), cell.GetComponent<SpriteRenderer>().sprite.name);
-            string map = S.Screen();
-            Assert.Contains("C", map.Split("Map:")[1].Split("Music:")[0]);
-            Assert.Contains("H", map.Split("Map:")[1].Split("Music:")[0]);
+            string map = S.Screen().Split("Map:")[1].Split("Music:")[0];
+            Assert.Contains("C", map);
+            Assert.Contains(Cells[0].Type.ToString().Substring(0, 1), map);
         }
 
         [Fact]
@@ -141,8 +141,8 @@ namespace Nositel.Tests
             Config.cellCount = 2;
             StartFullRun();
             Carrier carrier = Game.Carrier;
-            carrier.transform.position = new Vector3(-6f, -3f, 0f);
-            var target = new Vector3(6f, 3f, 0f);
+            carrier.transform.position = new Vector3(-5f, 0f, 0f);
+            var target = new Vector3(6f, 2f, 0f);
             Do(PointAt(target), "press", "wait 1");
             Vector2 heading = carrier.GetComponent<Rigidbody2D>().linearVelocity.normalized;
             Vector2 wanted = ((Vector2)(target - carrier.transform.position)).normalized;

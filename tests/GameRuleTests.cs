@@ -30,11 +30,12 @@ namespace Nositel.Tests
             carrier.gameObject.SetActive(false);
 
             other.Infect(5f, mutated: false, infectedByCarrier: false);
+            int mutations = Game.Mutations;
             carrier.gameObject.SetActive(true);
             Touch(carrier, other);
             Assert.Equal(CellType.Mutated, other.Type);
             Assert.True(other.InfectedByCarrier);
-            Assert.Equal(1, Game.Mutations);
+            Assert.Equal(mutations + 1, Game.Mutations);
         }
 
         [Fact]
@@ -67,6 +68,7 @@ namespace Nositel.Tests
         [Fact]
         public void ReproductionIsRefusedUnderTheMinimumSizeOrAtTheCellCap()
         {
+            Config.cellCount = 2;
             StartFullRun(carrier: false);
             Do("wait 1");
             Cell a = Cells[0], b = Cells[1];
