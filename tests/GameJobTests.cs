@@ -96,12 +96,7 @@ namespace Nositel.Tests
         [Fact]
         public void TwoGrownHealthyCellsThatTouchSplitIntoAThird()
         {
-            Config.cellCount = 2;
-            StartFullRun(carrier: false);
-            Do("wait 1");
-            Cell a = Cells[0], b = Cells[1];
-            a.SetSize(1f, Config.minCellSize, Config.maxCellSize);
-            b.SetSize(1f, Config.minCellSize, Config.maxCellSize);
+            var (a, b) = TwoCellRun(1f, 1f);
 
             Touch(a, b);
             Assert.Equal(3, Game.TotalCount);

@@ -68,20 +68,15 @@ namespace Nositel.Tests
         [Fact]
         public void ReproductionIsRefusedUnderTheMinimumSizeOrAtTheCellCap()
         {
-            Config.cellCount = 2;
-            StartFullRun(carrier: false);
-            Do("wait 1");
-            Cell a = Cells[0], b = Cells[1];
+            var (a, b) = TwoCellRun(0.9f, 1f);
             int total = Game.TotalCount;
-            a.SetSize(0.9f, Config.minCellSize, Config.maxCellSize);
-            b.SetSize(1f, Config.minCellSize, Config.maxCellSize);
             Touch(a, b);
             Assert.Equal(total, Game.TotalCount);
 
             a.transform.position = new Vector3(-8f, 4f, 0f);
             EngineHost.Frame();
-            a.SetSize(1f, Config.minCellSize, Config.maxCellSize);
-            b.SetSize(1f, Config.minCellSize, Config.maxCellSize);
+            Grow(a, 1f);
+            Grow(b, 1f);
             Config.maxCells = total;
             Touch(a, b);
             Assert.Equal(total, Game.TotalCount);

@@ -58,6 +58,21 @@ namespace Nositel.Tests
             Do("wait 3.1");
         }
 
+        /// <summary>A full run of two cells, the carrier kept out, grown to sizes a and b after a second.</summary>
+        protected (Cell a, Cell b) TwoCellRun(float sizeA, float sizeB)
+        {
+            Config.cellCount = 2;
+            StartFullRun(carrier: false);
+            Do("wait 1");
+            Cell a = Cells[0], b = Cells[1];
+            Grow(a, sizeA);
+            Grow(b, sizeB);
+            return (a, b);
+        }
+
+        /// <summary>Sets a cell's size, 0 to 1 between the config's smallest and largest.</summary>
+        protected void Grow(Cell cell, float size) => cell.SetSize(size, Config.minCellSize, Config.maxCellSize);
+
         /// <summary>Kills every living cell, so the next frame's win check ends the run.</summary>
         protected void EndRun()
         {
