@@ -1,6 +1,7 @@
 // Stand-in for Unity: 2D physics bodies and colliders, camera, sprites, audio and particle systems
 // as state holders (they make no sound and draw nothing), Debug, Application and the attributes.
 using System;
+using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -97,9 +98,11 @@ namespace UnityEngine
         public AudioClip(string name) => this.name = name;
     }
 
-    /// <summary>Keeps its state; one-shots are recorded in EngineHost.Sounds.</summary>
+    /// <summary>Keeps its state; one-shots are recorded in EngineHost.Sounds, and Stop cuts those of this frame.</summary>
     public sealed class AudioSource : Component
     {
+        private readonly List<string> _shots = new List<string>();
+        private float _shotsAt = -1f;
         public AudioClip clip;
         public float volume = 1f;
         public float pitch = 1f;
@@ -111,11 +114,22 @@ namespace UnityEngine
         public bool isPlaying { get; private set; }
 
         public void Play() => isPlaying = clip != null;
-        public void Stop() => isPlaying = false;
+        public void Stop()
+        {
+            isPlaying = false;
+            // As in Unity, Stop also stops the one-shots: those started in this frame are never heard.
+            if (_shotsAt == Time.time)
+                foreach (string shot in _shots) EngineHost.Sounds.Remove(shot);
+            _shots.Clear();
+        }
 
         public void PlayOneShot(AudioClip clip, float volumeScale)
         {
-            if (clip != null) EngineHost.Sounds.Add(clip.name);
+            if (clip == null) return;
+            if (_shotsAt != Time.time) _shots.Clear();
+            _shotsAt = Time.time;
+            _shots.Add(clip.name);
+            EngineHost.Sounds.Add(clip.name);
         }
     }
 

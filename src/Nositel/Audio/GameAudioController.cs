@@ -159,11 +159,12 @@ namespace Nositel.Audio
 
         private void OnGameEnded()
         {
-            PlayOneShot(_sfxCollapse, _sfxVolume);
-
             if (_sfxSource != null) _sfxSource.Stop();
 
             PlayResultsMusic();
+
+            // Played after the stops above, which would cut it.
+            PlayOneShot(_sfxCollapse, _sfxVolume);
         }
 
         private void TrackAllCells()
@@ -274,12 +275,10 @@ namespace Nositel.Audio
             // values.
             volume = Mathf.Clamp01(volume);
 
-            float prevPitch = _sfxSource.pitch;
-            // With a jitter of 0.05 the pitch lands between 0.95 and 1.05 for this one shot; it is
-            // restored right after so other sounds keep their pitch.
+            // With a jitter of 0.05 the pitch lands between 0.95 and 1.05 for this one shot. It is
+            // not restored: the source's pitch also applies to one-shots still playing.
             _sfxSource.pitch = 1f + Random.Range(-_pitchJitter, _pitchJitter);
             _sfxSource.PlayOneShot(clip, volume);
-            _sfxSource.pitch = prevPitch;
         }
 
         public void RestartForNewRun()
