@@ -36,6 +36,21 @@ namespace Nositel.Tests
             Assert.Equal(CellType.Mutated, other.Type);
             Assert.True(other.InfectedByCarrier);
             Assert.Equal(mutations + 1, Game.Mutations);
+
+            // One roll a contact: a carrier that stays on a cell does not roll again each step.
+            Cell held = Cells[2];
+            carrier.gameObject.SetActive(false);
+            held.Infect(5f, mutated: false, infectedByCarrier: false);
+            carrier.gameObject.SetActive(true);
+            Config.mutationChance = 0f;
+            Touch(carrier, held);
+            Config.mutationChance = 1f;
+            for (int i = 0; i < 5; i++)
+            {
+                carrier.transform.position = held.transform.position;
+                EngineHost.Frame();
+            }
+            Assert.Equal(CellType.Infected, held.Type);
         }
 
         [Fact]

@@ -26,10 +26,12 @@ namespace Nositel.Gameplay
 
         /// <summary>
         /// Stay repeats the handling every physics step while cells overlap, so a corpse that
-        /// becomes collectable under the carrier is still picked up.
+        /// becomes collectable under the carrier is still picked up. An infected cell rolls for
+        /// mutation once a contact, on enter, so stay skips it.
         /// </summary>
         private void OnTriggerStay2D(Collider2D other)
         {
+            if (other.TryGetComponent<Cell>(out var cell) && cell.Type == CellType.Infected) return;
             Handle(other);
         }
 
