@@ -152,11 +152,15 @@ namespace Nositel.Tests
             carrier.gameObject.SetActive(false);
             cell.Infect(5f, mutated: false, infectedByCarrier: false);
             cell.GetComponent<Rigidbody2D>().linearVelocity = Vector2.zero;
-            Game.SetBiomass(20);
+            Game.SetBiomass(35);
             float before = (float)Get(cell, "_stateTimer");
             Do(PointAt(cell.transform.position), "press", "release");
-            Assert.Equal(5, Game.Biomass);
+            Assert.Equal(20, Game.Biomass);
             Assert.Equal(before + 2f, (float)Get(cell, "_stateTimer"), 3);
+
+            // A tap whose pointer drifts a few pixels is still a tap.
+            Do(PointAt(cell.transform.position), "press", PointAt(cell.transform.position + new Vector3(0.03f, 0f, 0f)), "release");
+            Assert.Equal(5, Game.Biomass);
         }
     }
 }

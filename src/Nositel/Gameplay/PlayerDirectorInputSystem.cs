@@ -32,10 +32,10 @@ namespace Nositel.Gameplay
 
         private const float TapTime = 0.18f;
         /// <summary>
-        /// Compared with squared screen-space distance, so a tap may move at most 0.1 pointer units
+        /// Compared with squared screen-space distance, so a tap may move at most 10 screen pixels
         /// and must last at most TapTime seconds of unscaled time.
         /// </summary>
-        private const float TapMoveSqr = 0.1f * 0.1f;
+        private const float TapMoveSqr = 10f * 10f;
 
         private void Awake()
         {
