@@ -60,7 +60,7 @@ namespace Nositel.Gameplay
 
             // A null sprite keeps the current one.
             if (sprite != null) _sr.sprite = sprite;
-            _sr.sortingOrder = type == CellType.Dead ? _baseSortingOrder - 1 : _baseSortingOrder;
+            _sr.sortingOrder = _baseSortingOrder;
             if (type == CellType.Dead) _sr.sortingOrder -= 1; // corpse behind living cells
             _sr.color = tint;
             _typeScale = scale;

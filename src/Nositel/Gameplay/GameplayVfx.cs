@@ -52,11 +52,12 @@ namespace Nositel.Gameplay
                 _pools.Add(e.id, pool);
                 _nextAllowedAt[e.id] = 0f;
 
+                // All are taken before any is released, so each Get creates a new instance.
+                var warm = new ParticleSystem[e.prewarm];
                 for (int p = 0; p < e.prewarm; p++)
-                {
-                    var inst = pool.Get();
-                    pool.Release(inst);
-                }
+                    warm[p] = pool.Get();
+                for (int p = 0; p < e.prewarm; p++)
+                    pool.Release(warm[p]);
             }
         }
 

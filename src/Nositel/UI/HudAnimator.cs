@@ -78,6 +78,9 @@ namespace Nositel.UI
             // Also clears _pulseCo. Without that, StartPulse would skip the next activation, and
             // the pulse alpha and node scale would stay mid-cycle.
             StopPulse();
+
+            // Deactivation ends a running punch, which would leave the biomass block enlarged.
+            if (_biomassRoot != null) _biomassRoot.localScale = Vector3.one;
         }
 
         private void ApplySkin()

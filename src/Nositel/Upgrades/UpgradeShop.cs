@@ -125,7 +125,10 @@ namespace Nositel.Upgrades
 
         private void ApplyInt(ref int target, UpgradeDefinition def)
         {
-            target = target + Mathf.RoundToInt(def.value);
+            if (def.applyMode == UpgradeApplyMode.Multiply)
+                target = Mathf.RoundToInt(target * (1f + def.value));
+            else
+                target = target + Mathf.RoundToInt(def.value);
         }
     }
 }
