@@ -48,27 +48,27 @@ namespace Nositel.Gameplay
                 Debug.LogError("CellTrigger is not initialized (infection/game is null).", this);
                 return;
             }
-            if (!other.TryGetComponent<Cell>(out var other2)) return;
+            if (!other.TryGetComponent<Cell>(out var otherCell)) return;
 
             // Mutated cell can consume a corpse.
-            if (_cell.Type == CellType.Mutated && other2.Type == CellType.Dead && other2.CanBeCollected)
+            if (_cell.Type == CellType.Mutated && otherCell.Type == CellType.Dead && otherCell.CanBeCollected)
             {
                 // The eat cooldown is only spent by a mutated cell touching a collectable corpse.
                 if (Time.time < _nextEatAt) return;
                 _nextEatAt = Time.time + _eatCorpseCooldown;
-                _game.TryMutantEatCorpse(_cell, other2);
+                _game.TryMutantEatCorpse(_cell, otherCell);
                 return;
             }
 
             // Only healthy cells can be infected.
-            if (other2.Type == CellType.Dead) return;
+            if (otherCell.Type == CellType.Dead) return;
 
             // Any contact with a living cell spends the infect cooldown, even one that infects
             // nothing.
             if (Time.time < _nextInfectAt) return;
             _nextInfectAt = Time.time + _infectCooldown;
 
-            TryInfect(_cell, other2);
+            TryInfect(_cell, otherCell);
         }
 
         /// <summary>
