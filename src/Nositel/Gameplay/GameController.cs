@@ -282,8 +282,7 @@ namespace Nositel.Gameplay
             // paired.
             cell.StateChanged += OnCellStateChanged;
 
-            CellContact contact;
-            if (cell.TryGetComponent(out contact))
+            if (cell.TryGetComponent(out CellContact contact))
                 contact.Initialize(this);
         }
 
@@ -498,7 +497,6 @@ namespace Nositel.Gameplay
             dir.Normalize();
 
             mutant.Initialize(dir * _config.cellSpeed, _config.minCellSize, _config.minCellSize, _config.maxCellSize, _config.healthyGrowPerSecond);
-            mutant.transform.position = mutant.transform.position;
 
             Vector3 spawn = mutant.transform.position + (Vector3)(UnityEngine.Random.insideUnitCircle.normalized * 0.2f);
 

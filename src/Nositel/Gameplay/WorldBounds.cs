@@ -18,8 +18,7 @@ namespace Nositel.Gameplay
                 // orthographicSize is half the visible height. For example, size 5, aspect 16/9
                 // and padding 0.5 give x from -8.39, width 16.78, y from -4.5 and height 9. The
                 // rect is centred on the origin rather than on the camera.
-                float orthoSize = _camera.orthographicSize;
-                float halfHeight = orthoSize;
+                float halfHeight = _camera.orthographicSize;
                 float halfWidth = halfHeight * _camera.aspect;
 
                 return new Rect(

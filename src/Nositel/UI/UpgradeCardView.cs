@@ -38,7 +38,7 @@ namespace Nositel.UI
 
             // Maxed cards show the fixed label instead of the tier count.
             if (_tier != null)
-                _tier.text = isMaxed ? $"МАКС" : $"{tier}/{maxTier}";
+                _tier.text = isMaxed ? "МАКС" : $"{tier}/{maxTier}";
 
             _onBuy = onBuy;
 
